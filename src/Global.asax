@@ -1,0 +1,1 @@
+<%@ Application Inherits="ElevatorApiEx.WebApiApplication" Language="C#" %>
