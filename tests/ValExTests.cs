@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json;
@@ -71,6 +72,7 @@ namespace ElevatorApiEx.Tests
             string first = Login("operator1");
             Assert.Contains(first, new[] { "operator1", "admin" }); // admin when ExportPlc logged in first
             Assert.Equal(first, Login("operator2"));
+            Assert.Equal(HttpStatusCode.Forbidden, Client.PostAsync("ValEx?ip=198.51.100.7&Name=operator3&pwd=x", null).Result.StatusCode);
         }
 
         [Fact]
@@ -85,7 +87,8 @@ namespace ElevatorApiEx.Tests
         [Theory]
         [InlineData("a/b", "")]
         [InlineData("txt", "../..")]
-        public void Upload_refuses_a_path_outside_FileUpload(string format, string path)
+        [InlineData("aspx", "")]
+        public void Upload_refuses_a_path_outside_FileUpload_or_a_format_the_server_runs(string format, string path)
         {
             JObject result = Upload(format, path);
             Assert.Equal(-1, (int)result["ErrorCode"]);

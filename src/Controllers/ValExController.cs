@@ -1,6 +1,8 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Hosting;
@@ -15,6 +17,8 @@ namespace ElevatorApiEx.Controllers
 {
     public class ValExController : ApiController
     {
+        private static readonly string[] Formats = { "txt", "jpg", "jpeg", "png", "gif", "bmp", "pdf", "doc", "docx", "xls", "xlsx", "zip", "rar", "mp3", "mp4", "amr" };
+
         [HttpGet]
         public string Tst()
         {
@@ -30,6 +34,10 @@ namespace ElevatorApiEx.Controllers
         /// <returns>登录名</returns>
         public string RunProxy(string ip, string Name, string pwd)
         {
+            if (ip != ConfigurationManager.AppSettings["PlatformIp"])
+            {
+                throw new HttpResponseException(HttpStatusCode.Forbidden);
+            }
             if (!DataCenter.ProxyIsOk)
             {
                 DataCenter.RunProxy(ip, Name, pwd, AlarmCenter.DataCenter.ClientType.StandardProgram_Current, true);
@@ -50,13 +58,15 @@ namespace ElevatorApiEx.Controllers
                 string uploadRoot = Path.GetFullPath(path + "/FileUpload").TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string fullPath = Path.GetFullPath(path + $"{relativePath}");
                 if (!fullPath.StartsWith(uploadRoot, StringComparison.OrdinalIgnoreCase)
-                    || (info.Format != null && info.Format.IndexOfAny(new[] { '/', '\\' }) >= 0))
+                    || (info.Format != null && info.Format.IndexOfAny(new[] { '/', '\\' }) >= 0)
+                    || !Formats.Contains(info.Format, StringComparer.OrdinalIgnoreCase))
                 {
                     return new Result { ErrorCode = -1, Message = "文件路径无效" };
                 }
-                FileStream fs = new FileStream(fullPath, FileMode.Create);
-                fs.Write(info.Data, 0, info.Data.Length);
-                fs.Close();
+                using (FileStream fs = new FileStream(fullPath, FileMode.Create))
+                {
+                    fs.Write(info.Data, 0, info.Data.Length);
+                }
                 return new Result { ErrorCode = 0, Message = relativePath };
             }
             catch (Exception ex)
@@ -76,7 +86,7 @@ namespace ElevatorApiEx.Controllers
             //是否导出过
             try
             {
-                RunProxy("192.168.0.196", "admin", "admin");
+                RunProxy(ConfigurationManager.AppSettings["PlatformIp"], ConfigurationManager.AppSettings["PlatformName"], ConfigurationManager.AppSettings["PlatformPwd"]);
                 string safeCode = (code ?? "").Replace("'", "''");
                 string sql = $@"select pic from dt_maintplc where serialnum='{safeCode}'";
                 var dt = DataCenter.db_proxy.GetDataTableFromSQL(sql);
