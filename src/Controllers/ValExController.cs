@@ -56,7 +56,7 @@ namespace ElevatorApiEx.Controllers
                 string path = HostingEnvironment.MapPath("~");
                 string relativePath = $@"/FileUpload{(string.IsNullOrEmpty(info.Path) ? "" : $"/{info.Path}")}/{Guid.NewGuid().ToString("n")}.{info.Format}";
                 string uploadRoot = Path.GetFullPath(path + "/FileUpload").TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-                string fullPath = Path.GetFullPath(path + $"{relativePath}");
+                string fullPath = Path.GetFullPath(path + relativePath);
                 if (!fullPath.StartsWith(uploadRoot, StringComparison.OrdinalIgnoreCase)
                     || (info.Format != null && info.Format.IndexOfAny(new[] { '/', '\\' }) >= 0)
                     || !Formats.Contains(info.Format, StringComparer.OrdinalIgnoreCase))
@@ -104,10 +104,10 @@ namespace ElevatorApiEx.Controllers
                 DataSource ds = new DataSource();
                 object dataRows = ds.GetData(null);
                 StiReport report = new StiReport();
-                report.Load(rootpath + $@"/FileUpload/Reports/wbd.mrt");
+                report.Load(rootpath + "/FileUpload/Reports/wbd.mrt");
                 report.RegData("DataSource", dataRows);
                 report.Render();
-                report.ExportDocument(StiExportFormat.Image, rootpath + $"{relativePath}");
+                report.ExportDocument(StiExportFormat.Image, rootpath + relativePath);
 
                 sql = $@"update dt_maintplc set pic='{relativePath}' where serialnum='{safeCode}'";
                 DataCenter.db_proxy.ExecuteSQL(sql);
