@@ -40,7 +40,7 @@ namespace ElevatorApiEx.Controllers
             }
             if (!DataCenter.ProxyIsOk)
             {
-                DataCenter.RunProxy(ip, Name, pwd, AlarmCenter.DataCenter.ClientType.StandardProgram_Current, true);
+                DataCenter.RunProxy(ip, Name, pwd, ClientType.StandardProgram_Current, true);
             }
             return DataCenter.proxy.GetUserName2SF();
         }
